@@ -1,12 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Globalization;
+using System.Linq;
 using System.Management;
 using System.Net;
 using System.Security.Principal;
+using System.Threading;
 using System.Windows.Forms;
+using Microsoft.Win32;
 
 namespace Norvotra.PcCheck
 {
@@ -175,6 +180,486 @@ namespace Norvotra.PcCheck
             {
                 e.Graphics.FillRectangle(b, 0, 10, 3, Height - 20);
             }
+        }
+    }
+
+    internal static class Util
+    {
+        public static bool IsAdmin
+        {
+            get
+            {
+                try
+                {
+                    return new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator);
+                }
+                catch { return false; }
+            }
+        }
+    }
+
+    // 体检扫描：只读采集（WMI / 注册表 / 网络），再按七项计分
+    internal static class Scanner
+    {
+        public static ScanResult ScanAll(IProgress<ScanProgress> progress, CancellationToken token, bool quick, bool sensitive)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            ScanResult r = new ScanResult();
+            r.IsAdmin = Util.IsAdmin;
+            r.Sensitive = sensitive;
+            PageData hw = new PageData("hardware", "硬件配置", "");
+            r.Pages.Add(hw);
+
+            Step(progress, token, 0, "准备开始体检…");
+            Step(progress, token, 5, "正在读取处理器与内存…");
+            ScanCpu(r, hw);
+            int sticks = ScanMemory(r, hw);
+            Step(progress, token, 15, "正在读取显卡与显示器…");
+            ScanGpu(r, hw);
+            Step(progress, token, 25, "正在读取硬盘…");
+            bool diskFailing = ScanDisks(r, hw);
+            Step(progress, token, 35, "正在读取主板、电池与外设…");
+            ScanBoard(r, hw);
+            hw.Subtitle = r.CpuShort + " · " + r.RamText + " · " + r.GpuShort + " · " + r.DiskText;
+
+            Step(progress, token, 95, "正在计算评分…");
+            Score(r, sticks, diskFailing);
+            r.ElapsedText = sw.Elapsed.TotalSeconds.ToString("0.0", CultureInfo.InvariantCulture) + " 秒";
+            Report.Build(r);
+            Step(progress, token, 100, "体检完成");
+            return r;
+        }
+
+        static void Step(IProgress<ScanProgress> progress, CancellationToken token, int percent, string text)
+        {
+            token.ThrowIfCancellationRequested();
+            if (progress != null) progress.Report(new ScanProgress(percent, text));
+        }
+
+        // ---------- 硬件 ----------
+
+        static void ScanCpu(ScanResult r, PageData page)
+        {
+            Section s = new Section("处理器");
+            List<ManagementBaseObject> cpus = Wmi("SELECT * FROM Win32_Processor");
+            if (cpus.Count == 0)
+            {
+                r.CpuName = r.CpuShort = "未知";
+                s.Add("型号", "未能读取", ItemStatus.Warning);
+                page.Sections.Add(s);
+                return;
+            }
+            ManagementBaseObject c = cpus[0];
+            r.CpuName = Str(c, "Name");
+            r.CpuShort = Shorten(r.CpuName);
+            r.CpuCores = (int)Num(c, "NumberOfCores");
+            r.CpuThreads = (int)Num(c, "NumberOfLogicalProcessors");
+            r.CpuMaxClock = Num(c, "MaxClockSpeed");
+            s.Add("型号", r.CpuName, ItemStatus.Info);
+            s.Add("核心 / 线程", r.CpuCores + " 核 " + r.CpuThreads + " 线程", r.CpuThreads >= 8 ? ItemStatus.Good : (r.CpuThreads >= 4 ? ItemStatus.Info : ItemStatus.Warning));
+            if (r.CpuMaxClock > 0) s.Add("最大频率", (r.CpuMaxClock / 1000.0).ToString("0.00", CultureInfo.InvariantCulture) + " GHz", ItemStatus.Info);
+            long l3 = Num(c, "L3CacheSize");
+            if (l3 > 0) s.Add("三级缓存", Theme.FormatBytes(l3 * 1024), ItemStatus.Info);
+            if (Str(c, "LoadPercentage").Length > 0) s.Add("当前占用", Num(c, "LoadPercentage") + "%", ItemStatus.Info);
+            page.Sections.Add(s);
+        }
+
+        // 返回内存条数
+        static int ScanMemory(ScanResult r, PageData page)
+        {
+            Section s = new Section("内存");
+            List<ManagementBaseObject> sticks = Wmi("SELECT * FROM Win32_PhysicalMemory");
+            foreach (ManagementBaseObject m in sticks)
+            {
+                r.RamBytes += Num(m, "Capacity");
+                long speed = Num(m, "ConfiguredClockSpeed");
+                if (speed == 0) speed = Num(m, "Speed");
+                if (speed > r.RamSpeed) r.RamSpeed = speed;
+                if (r.RamType.Length == 0) r.RamType = MemoryType(Num(m, "SMBIOSMemoryType"));
+            }
+            if (r.RamBytes == 0)
+            {
+                List<ManagementBaseObject> cs = Wmi("SELECT * FROM Win32_ComputerSystem");
+                if (cs.Count > 0) r.RamBytes = Num(cs[0], "TotalPhysicalMemory");
+            }
+            List<ManagementBaseObject> os = Wmi("SELECT * FROM Win32_OperatingSystem");
+            if (os.Count > 0)
+            {
+                long total = Num(os[0], "TotalVisibleMemorySize"), free = Num(os[0], "FreePhysicalMemory");
+                if (total > 0) r.MemoryUsedPercent = (int)(100 - free * 100 / total);
+            }
+            r.RamText = r.RamBytes > 0 ? Math.Round(r.RamBytes / 1073741824.0) + " GB" : "未知";
+            if (r.RamBytes == 0)
+            {
+                s.Add("总容量", "未能读取", ItemStatus.Warning);
+                page.Sections.Add(s);
+                return 0;
+            }
+            s.Add("总容量", r.RamText + (r.RamType.Length > 0 ? " " + r.RamType : "") + (r.RamSpeed > 0 ? " · " + r.RamSpeed + " MT/s" : ""),
+                r.RamBytes >= 15L << 30 ? ItemStatus.Good : (r.RamBytes >= 7L << 30 ? ItemStatus.Info : ItemStatus.Warning));
+            if (sticks.Count > 0)
+                s.Add("插槽", sticks.Count + " 条 · " + (sticks.Count >= 2 ? "双通道" : "单通道"), sticks.Count >= 2 ? ItemStatus.Good : ItemStatus.Warning,
+                    sticks.Count >= 2 ? "多条内存可组成双通道" : "单条内存只能单通道，带宽减半");
+            foreach (ManagementBaseObject m in sticks)
+                s.Add(Str(m, "DeviceLocator").Length > 0 ? Str(m, "DeviceLocator") : "内存条",
+                    Join(" · ", Theme.FormatBytes(Num(m, "Capacity")), Str(m, "Manufacturer"), Str(m, "PartNumber")), ItemStatus.Info);
+            if (r.MemoryUsedPercent > 0)
+                s.Add("当前占用", r.MemoryUsedPercent + "%", r.MemoryUsedPercent > 85 ? ItemStatus.Warning : ItemStatus.Good);
+            page.Sections.Add(s);
+            return sticks.Count;
+        }
+
+        static void ScanGpu(ScanResult r, PageData page)
+        {
+            Section s = new Section("显卡");
+            Section mon = new Section("显示器");
+            List<ManagementBaseObject> gpus = Wmi("SELECT * FROM Win32_VideoController");
+            ManagementBaseObject main = null;
+            foreach (ManagementBaseObject g in gpus)
+                if (main == null || (IsDiscrete(Str(g, "Name")) && !IsDiscrete(Str(main, "Name")))) main = g;
+            if (main == null)
+            {
+                r.GpuName = r.GpuShort = "未知";
+                s.Add("型号", "未能读取", ItemStatus.Warning);
+            }
+            else
+            {
+                r.GpuName = Str(main, "Name");
+                r.GpuShort = Shorten(r.GpuName);
+                r.GpuDiscrete = IsDiscrete(r.GpuName);
+                r.GpuVram = VideoMemory(r.GpuName, Num(main, "AdapterRAM"));
+                s.Add("型号", r.GpuName, r.GpuDiscrete ? ItemStatus.Good : ItemStatus.Info);
+                s.Add("类型", r.GpuDiscrete ? "独立显卡" : "集成显卡", ItemStatus.Info);
+                if (r.GpuVram > 0) s.Add("显存", Theme.FormatBytes(r.GpuVram), ItemStatus.Info);
+                DateTime d = CimDate(Str(main, "DriverDate"));
+                s.Add("驱动版本", Join(" · ", Str(main, "DriverVersion"), d == DateTime.MinValue ? "" : d.ToString("yyyy-MM-dd")), ItemStatus.Info);
+                foreach (ManagementBaseObject g in gpus)
+                    if (g != main) s.Add("其他显卡", Str(g, "Name"), ItemStatus.Info);
+                long w = Num(main, "CurrentHorizontalResolution"), h = Num(main, "CurrentVerticalResolution");
+                if (w > 0) mon.Add("当前分辨率", w + " × " + h + (Num(main, "CurrentRefreshRate") > 0 ? " · " + Num(main, "CurrentRefreshRate") + " Hz" : ""), ItemStatus.Info);
+            }
+            foreach (ManagementBaseObject m in Wmi("SELECT * FROM Win32_DesktopMonitor"))
+                mon.Add("显示器", Str(m, "Name"), ItemStatus.Info);
+            if (mon.Items.Count == 0) mon.Add("显示器", "未能读取", ItemStatus.Info);
+            page.Sections.Add(s);
+            page.Sections.Add(mon);
+        }
+
+        // WMI 的 AdapterRAM 最多 4 GB，显卡驱动在注册表里记有真实显存
+        static long VideoMemory(string name, long adapterRam)
+        {
+            try
+            {
+                using (RegistryKey cls = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Class\{4d36e968-e325-11ce-bfc1-08002be10318}", false))
+                {
+                    if (cls == null) return adapterRam;
+                    foreach (string sub in cls.GetSubKeyNames())
+                    {
+                        using (RegistryKey k = cls.OpenSubKey(sub, false))
+                        {
+                            if (k == null || !string.Equals(Convert.ToString(k.GetValue("DriverDesc")), name, StringComparison.OrdinalIgnoreCase)) continue;
+                            object v = k.GetValue("HardwareInformation.qwMemorySize");
+                            if (v != null) return Convert.ToInt64(v);
+                        }
+                    }
+                }
+            }
+            catch { }
+            return adapterRam;
+        }
+
+        // 返回硬盘是否 SMART 预警
+        static bool ScanDisks(ScanResult r, PageData page)
+        {
+            Section s = new Section("硬盘");
+            Dictionary<string, ManagementBaseObject> phys = new Dictionary<string, ManagementBaseObject>();
+            foreach (ManagementBaseObject p in Wmi(@"root\Microsoft\Windows\Storage", "SELECT * FROM MSFT_PhysicalDisk"))
+                phys[Str(p, "DeviceId")] = p;
+            List<ManagementBaseObject> disks = Wmi("SELECT * FROM Win32_DiskDrive").OrderBy(d => Num(d, "Index")).ToList();
+            foreach (ManagementBaseObject d in disks)
+            {
+                string model = Str(d, "Model");
+                ManagementBaseObject p;
+                phys.TryGetValue(Str(d, "Index"), out p);
+                long media = p == null ? 0 : Num(p, "MediaType");
+                bool nvme = (p != null && Num(p, "BusType") == 17) || model.IndexOf("NVMe", StringComparison.OrdinalIgnoreCase) >= 0;
+                bool ssd = nvme || media == 4 || (media == 0 && model.IndexOf("SSD", StringComparison.OrdinalIgnoreCase) >= 0);
+                string type = nvme ? "NVMe 固态" : (ssd ? "SATA 固态" : (media == 3 ? "机械硬盘" : "未知类型"));
+                if (d == disks[0])
+                {
+                    r.DiskIsNvme = nvme;
+                    r.DiskIsSsd = ssd;
+                    r.DiskTypeText = type;
+                    r.DiskText = Theme.FormatBytes(Num(d, "Size")) + " " + type;
+                }
+                s.Add("硬盘 " + Str(d, "Index"), Join(" · ", model, Theme.FormatBytes(Num(d, "Size")), type), ssd ? ItemStatus.Good : ItemStatus.Info);
+                if (Str(d, "SerialNumber").Length > 0) s.Add("序列号", Mask(Str(d, "SerialNumber"), r.Sensitive), ItemStatus.Info);
+            }
+            if (disks.Count == 0)
+            {
+                r.DiskText = r.DiskTypeText = "未知";
+                s.Add("硬盘", "未能读取", ItemStatus.Warning);
+            }
+
+            string drive = Environment.GetEnvironmentVariable("SystemDrive");
+            if (string.IsNullOrEmpty(drive)) drive = "C:";
+            List<ManagementBaseObject> ld = Wmi("SELECT * FROM Win32_LogicalDisk WHERE DeviceID = '" + drive + "'");
+            if (ld.Count > 0)
+            {
+                r.DiskTotal = Num(ld[0], "Size");
+                r.DiskFree = Num(ld[0], "FreeSpace");
+                if (r.DiskTotal > 0) r.DiskFreePercent = (int)(r.DiskFree * 100 / r.DiskTotal);
+                s.Add("系统盘 " + drive, "剩余 " + Theme.FormatBytes(r.DiskFree) + " / 共 " + Theme.FormatBytes(r.DiskTotal) + "（" + r.DiskFreePercent + "%）",
+                    r.DiskFreePercent < 8 ? ItemStatus.Bad : (r.DiskFreePercent < 15 ? ItemStatus.Warning : ItemStatus.Good));
+            }
+
+            bool failing = false;
+            if (!r.IsAdmin)
+            {
+                s.Add("健康状态", "需要管理员权限", ItemStatus.Info);
+                r.Notes.Add("未以管理员身份运行：硬盘健康、BitLocker、TPM 未读取。");
+            }
+            else
+            {
+                List<ManagementBaseObject> smart = Wmi(@"root\WMI", "SELECT * FROM MSStorageDriver_FailurePredictStatus");
+                failing = smart.Any(m => Flag(m, "PredictFailure"));
+                if (smart.Count == 0) s.Add("健康状态", "未能读取（硬盘未提供 SMART）", ItemStatus.Info);
+                else s.Add("健康状态", failing ? "SMART 预警：硬盘可能即将损坏" : "良好（SMART 无预警）", failing ? ItemStatus.Bad : ItemStatus.Good);
+            }
+            page.Sections.Add(s);
+            return failing;
+        }
+
+        static void ScanBoard(ScanResult r, PageData page)
+        {
+            Section bat = new Section("电池");
+            List<ManagementBaseObject> bats = Wmi("SELECT * FROM Win32_Battery");
+            if (bats.Count == 0) bat.Add("电池", "未检测到电池（台式机）", ItemStatus.Info);
+            else
+            {
+                bat.Add("电池", Str(bats[0], "Name"), ItemStatus.Info);
+                bat.Add("当前电量", Num(bats[0], "EstimatedChargeRemaining") + "%", ItemStatus.Info);
+                List<ManagementBaseObject> full = Wmi(@"root\WMI", "SELECT * FROM BatteryFullChargedCapacity");
+                List<ManagementBaseObject> design = Wmi(@"root\WMI", "SELECT * FROM BatteryStaticData");
+                long f = full.Count > 0 ? Num(full[0], "FullChargedCapacity") : 0, dc = design.Count > 0 ? Num(design[0], "DesignedCapacity") : 0;
+                if (f > 0 && dc > 0) r.BatteryHealth = (int)Math.Min(100, f * 100 / dc);
+                bat.Add("健康度", r.BatteryHealth < 0 ? "未能读取" : r.BatteryHealth + "%（满充 " + f + " / 设计 " + dc + " mWh）",
+                    r.BatteryHealth < 0 ? ItemStatus.Info : (r.BatteryHealth >= 80 ? ItemStatus.Good : (r.BatteryHealth >= 60 ? ItemStatus.Info : ItemStatus.Warning)));
+            }
+
+            Section board = new Section("主板 / BIOS");
+            List<ManagementBaseObject> cs = Wmi("SELECT * FROM Win32_ComputerSystem");
+            if (cs.Count > 0)
+            {
+                r.MachineName = Str(cs[0], "Name");
+                r.MachineModel = Join(" ", Str(cs[0], "Manufacturer"), Str(cs[0], "Model"));
+            }
+            if (r.MachineName.Length == 0) r.MachineName = Environment.MachineName;
+            List<ManagementBaseObject> bb = Wmi("SELECT * FROM Win32_BaseBoard");
+            if (bb.Count > 0)
+            {
+                r.BoardText = Join(" ", Str(bb[0], "Manufacturer"), Str(bb[0], "Product"));
+                board.Add("主板", r.BoardText, ItemStatus.Info);
+                board.Add("主板序列号", Mask(Str(bb[0], "SerialNumber"), r.Sensitive), ItemStatus.Info);
+            }
+            else board.Add("主板", "未能读取", ItemStatus.Info);
+            List<ManagementBaseObject> bios = Wmi("SELECT * FROM Win32_BIOS");
+            if (bios.Count > 0)
+            {
+                DateTime d = CimDate(Str(bios[0], "ReleaseDate"));
+                board.Add("BIOS", Join(" · ", Str(bios[0], "Manufacturer"), Str(bios[0], "SMBIOSBIOSVersion"), d == DateTime.MinValue ? "" : d.ToString("yyyy-MM-dd")), ItemStatus.Info);
+                board.Add("整机序列号", Mask(Str(bios[0], "SerialNumber"), r.Sensitive), ItemStatus.Info);
+            }
+            board.Add("整机型号", r.MachineModel, ItemStatus.Info);
+
+            Section dev = new Section("声卡 / 网卡");
+            foreach (ManagementBaseObject m in Wmi("SELECT * FROM Win32_SoundDevice"))
+                dev.Add("声卡", Str(m, "Name"), ItemStatus.Info);
+            foreach (ManagementBaseObject m in Wmi("SELECT * FROM Win32_NetworkAdapter WHERE PhysicalAdapter = True"))
+                dev.Add("网卡", Join(" · ", Str(m, "Name"), Str(m, "MACAddress").Length > 0 ? "MAC " + Mask(Str(m, "MACAddress"), r.Sensitive) : ""), ItemStatus.Info);
+            if (dev.Items.Count == 0) dev.Add("设备", "未能读取", ItemStatus.Info);
+
+            page.Sections.Add(bat);
+            page.Sections.Add(board);
+            page.Sections.Add(dev);
+        }
+
+        // ---------- 计分 ----------
+
+        static void Score(ScanResult r, int sticks, bool diskFailing)
+        {
+            List<Finding> f = new List<Finding>();
+
+            int cpu = CpuPoints(r.CpuThreads, r.CpuMaxClock);
+            r.Scores.Add(new ScoreItem("cpu", "处理器", cpu, 20, r.CpuThreads == 0 ? "未能读取处理器" : r.CpuThreads + " 线程" + (cpu >= 15 ? "，多任务与游戏都够用" : "，多开程序时可能吃力")));
+            if (r.CpuThreads > 0 && r.CpuThreads <= 4)
+                f.Add(new Finding(ItemStatus.Warning, "处理器线程较少", r.CpuShort + " 只有 " + r.CpuThreads + " 线程", "多开浏览器和游戏时容易卡顿，可考虑升级处理器"));
+
+            int ram = RamPoints(r.RamBytes, sticks);
+            r.Scores.Add(new ScoreItem("ram", "内存", ram, 20, r.RamText + (sticks == 1 ? "，单通道" : "")));
+            if (r.RamBytes > 0 && r.RamBytes < 7L << 30)
+                f.Add(new Finding(ItemStatus.Bad, "内存容量偏小", "只有 " + r.RamText + " 内存", "建议加到 16 GB，日常和游戏都会明显流畅"));
+            else if (sticks == 1)
+                f.Add(new Finding(ItemStatus.Warning, "内存是单通道", "只插了 1 条内存，带宽只有双通道的一半", "再加一条同规格内存组成双通道"));
+            if (r.MemoryUsedPercent > 85)
+                f.Add(new Finding(ItemStatus.Warning, "内存占用很高", "当前已用 " + r.MemoryUsedPercent + "%", "关闭不用的程序，或考虑加内存"));
+
+            int disk = DiskPoints(r.DiskIsSsd, r.DiskIsNvme, r.DiskFreePercent, diskFailing);
+            r.Scores.Add(new ScoreItem("disk", "硬盘", disk, 20, r.DiskTypeText + "，系统盘剩余 " + r.DiskFreePercent + "%"));
+            if (diskFailing)
+                f.Add(new Finding(ItemStatus.Bad, "硬盘 SMART 预警", "硬盘自检报告可能即将损坏", "立即备份重要资料，并尽快更换硬盘"));
+            if (r.DiskTotal > 0 && r.DiskFreePercent < 15)
+                f.Add(new Finding(r.DiskFreePercent < 8 ? ItemStatus.Bad : ItemStatus.Warning, "系统盘空间不足", "系统盘只剩 " + Theme.FormatBytes(r.DiskFree) + "（" + r.DiskFreePercent + "%）", "清理下载、临时文件和回收站，把大文件移到其他盘"));
+            if (r.DiskTypeText == "机械硬盘")
+                f.Add(new Finding(ItemStatus.Warning, "系统装在机械硬盘上", "开机和打开程序会比较慢", "换一块固态硬盘装系统，提升最明显"));
+
+            int gpu = GpuPoints(r.GpuDiscrete, r.GpuVram);
+            r.Scores.Add(new ScoreItem("gpu", "显卡", gpu, 15, r.GpuDiscrete ? "独显 " + Theme.FormatBytes(r.GpuVram) + " 显存" : "集成显卡"));
+            if (!r.GpuDiscrete && r.GpuName != "未知")
+                f.Add(new Finding(ItemStatus.Info, "使用集成显卡", r.GpuShort, "大型 3D 游戏需要降低画质，或加装独立显卡"));
+
+            if (r.BatteryHealth >= 0 && r.BatteryHealth < 60)
+                f.Add(new Finding(ItemStatus.Warning, "电池损耗较大", "电池健康度只有 " + r.BatteryHealth + "%", "续航明显变短时可更换电池"));
+
+            r.TotalScore = r.Scores.Sum(x => x.Score);
+            r.Grade = GradeOf(r.TotalScore);
+            r.Findings = f.OrderByDescending(x => (int)x.Severity).ToList();
+            int problems = r.Findings.Count(x => x.Severity == ItemStatus.Warning || x.Severity == ItemStatus.Bad);
+            if (r.Findings.Count == 0)
+                r.Findings.Add(new Finding(ItemStatus.Good, "没有发现明显问题", "各项检测都在正常范围内", ""));
+            r.Conclusion = "这台电脑综合得分 " + r.TotalScore + " 分，评级 " + r.Grade + "（" + Theme.GradeText(r.TotalScore) + "）。"
+                + (problems == 0 ? "没有发现需要处理的问题。" : "发现 " + problems + " 项需要注意的问题，建议按下方提示处理。");
+        }
+
+        internal static int CpuPoints(int threads, long mhz)
+        {
+            int p = threads >= 16 ? 20 : threads >= 12 ? 18 : threads >= 8 ? 15 : threads >= 6 ? 12 : threads >= 4 ? 8 : threads > 0 ? 4 : 0;
+            if (p > 0 && mhz > 0 && mhz < 2000) p -= 2;
+            return p;
+        }
+
+        internal static int RamPoints(long bytes, int sticks)
+        {
+            double gb = bytes / 1073741824.0;
+            int p = gb >= 31 ? 20 : gb >= 15 ? 17 : gb >= 7 ? 10 : gb >= 3.5 ? 5 : gb > 0 ? 2 : 0;
+            if (sticks == 1 && p > 2) p -= 2;
+            return p;
+        }
+
+        internal static int DiskPoints(bool ssd, bool nvme, int freePercent, bool healthBad)
+        {
+            int p = nvme ? 12 : ssd ? 10 : 4;
+            p += freePercent >= 25 ? 8 : freePercent >= 15 ? 5 : freePercent >= 8 ? 2 : 0;
+            return healthBad ? Math.Min(p, 5) : p;
+        }
+
+        internal static int GpuPoints(bool discrete, long vram)
+        {
+            if (!discrete) return vram > 0 ? 5 : 0;
+            long gb = vram >> 30;
+            return gb >= 8 ? 15 : gb >= 6 ? 13 : gb >= 4 ? 11 : 8;
+        }
+
+        internal static string GradeOf(int total)
+        {
+            return total >= 90 ? "S" : total >= 80 ? "A" : total >= 70 ? "B" : total >= 60 ? "C" : "D";
+        }
+
+        // ---------- 工具 ----------
+
+        // 序列号、MAC、IP 的统一打码：保留前 4 个字符，其余字母数字换成 *
+        internal static string Mask(string value, bool sensitive)
+        {
+            if (sensitive || value.Length <= 4) return value;
+            char[] c = value.ToCharArray();
+            for (int i = 4; i < c.Length; i++)
+                if (char.IsLetterOrDigit(c[i])) c[i] = '*';
+            return new string(c);
+        }
+
+        static string Shorten(string name)
+        {
+            string s = name.Replace("(R)", "").Replace("(TM)", "").Replace("(tm)", "").Replace("NVIDIA ", "");
+            s = System.Text.RegularExpressions.Regex.Replace(s, @"\d+th Gen\s|\s(CPU|Processor)\b|@.*$|\d+-Core|with Radeon Graphics", " ");
+            return System.Text.RegularExpressions.Regex.Replace(s, @"\s+", " ").Trim();
+        }
+
+        static bool IsDiscrete(string name)
+        {
+            return name.IndexOf("GeForce", StringComparison.OrdinalIgnoreCase) >= 0 || name.IndexOf("Quadro", StringComparison.OrdinalIgnoreCase) >= 0
+                || name.IndexOf("Radeon RX", StringComparison.OrdinalIgnoreCase) >= 0 || name.IndexOf("Radeon Pro", StringComparison.OrdinalIgnoreCase) >= 0
+                || name.IndexOf("Intel(R) Arc", StringComparison.OrdinalIgnoreCase) >= 0 || name.IndexOf("RTX", StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        static string MemoryType(long smbios)
+        {
+            switch (smbios)
+            {
+                case 20: return "DDR";
+                case 21: return "DDR2";
+                case 24: return "DDR3";
+                case 26: return "DDR4";
+                case 34: return "DDR5";
+                case 29: return "LPDDR3";
+                case 30: return "LPDDR4";
+                case 35: return "LPDDR5";
+                default: return "";
+            }
+        }
+
+        static string Join(string sep, params string[] parts)
+        {
+            return string.Join(sep, parts.Where(x => !string.IsNullOrEmpty(x)));
+        }
+
+        // CIM 日期 “yyyyMMddHHmmss.ffffff+zzz”
+        static DateTime CimDate(string s)
+        {
+            DateTime d;
+            if (s.Length >= 14 && DateTime.TryParseExact(s.Substring(0, 14), "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out d)) return d;
+            return DateTime.MinValue;
+        }
+
+        static List<ManagementBaseObject> Wmi(string query)
+        {
+            return Wmi(@"root\CIMV2", query);
+        }
+
+        // 每次读取都失败即空：缺类、缺权限都只得到“未知”
+        static List<ManagementBaseObject> Wmi(string scope, string query)
+        {
+            List<ManagementBaseObject> list = new List<ManagementBaseObject>();
+            try
+            {
+                using (ManagementObjectSearcher s = new ManagementObjectSearcher(scope, query))
+                {
+                    foreach (ManagementBaseObject mo in s.Get()) list.Add(mo);
+                }
+            }
+            catch { }
+            return list;
+        }
+
+        static string Str(ManagementBaseObject mo, string name)
+        {
+            try
+            {
+                object v = mo[name];
+                return v == null ? "" : v.ToString().Trim();
+            }
+            catch { return ""; }
+        }
+
+        static long Num(ManagementBaseObject mo, string name)
+        {
+            try { return Convert.ToInt64(mo[name], CultureInfo.InvariantCulture); }
+            catch { return 0; }
+        }
+
+        static bool Flag(ManagementBaseObject mo, string name)
+        {
+            try { return Convert.ToBoolean(mo[name], CultureInfo.InvariantCulture); }
+            catch { return false; }
         }
     }
 }

@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Norvotra.PcCheck.Tests
+{
+    // 在样本电脑（stubs/sample-pc）或测试自己的 WMI 数据上跑一次完整体检
+    internal static class Sample
+    {
+        public static string Dir
+        {
+            get
+            {
+                string d = AppDomain.CurrentDomain.BaseDirectory;
+                while (!Directory.Exists(Path.Combine(d, "stubs", "sample-pc"))) d = Path.GetDirectoryName(d.TrimEnd('/', '\\'));
+                return Path.Combine(d, "stubs", "sample-pc");
+            }
+        }
+
+        public static ScanResult Scan(bool sensitive = false)
+        {
+            return ScanWith(File.ReadAllText(Path.Combine(Dir, "wmi.ini")), sensitive);
+        }
+
+        // 样本数据加上（同名属性覆盖在前）或换成给定的 WMI 文本
+        public static ScanResult ScanWith(string wmi, bool sensitive = false)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, wmi);
+            Environment.SetEnvironmentVariable("WMI_DATA", path);
+            try { return Scanner.ScanAll(null, CancellationToken.None, true, sensitive); }
+            finally { File.Delete(path); }
+        }
+
+        public static string Ini { get { return File.ReadAllText(Path.Combine(Dir, "wmi.ini")); } }
+    }
+}

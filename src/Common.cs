@@ -222,6 +222,15 @@ namespace Norvotra.PcCheck
             ScanBoard(r, hw);
             hw.Subtitle = r.CpuShort + " · " + r.RamText + " · " + r.GpuShort + " · " + r.DiskText;
 
+            Step(progress, token, 45, "正在读取系统环境…");
+            PageData sys = new PageData("system", "系统环境", "");
+            r.Pages.Add(sys);
+            ScanSystem(r, sys);
+            Step(progress, token, 80, "正在检查安全状态…");
+            PageData sec = new PageData("security", "安全状态", "");
+            r.Pages.Add(sec);
+            ScanSecurity(r, sec);
+
             Step(progress, token, 95, "正在计算评分…");
             Score(r, sticks, diskFailing);
             r.ElapsedText = sw.Elapsed.TotalSeconds.ToString("0.0", CultureInfo.InvariantCulture) + " 秒";
@@ -328,6 +337,9 @@ namespace Norvotra.PcCheck
                 r.GpuShort = Shorten(r.GpuName);
                 r.GpuDiscrete = IsDiscrete(r.GpuName);
                 r.GpuVram = VideoMemory(r.GpuName, Num(main, "AdapterRAM"));
+                // 驱动主版本 20 以上即 WDDM 2.x，支持 DirectX 12（系统版本在系统页再判断）
+                int driverMajor;
+                r.Dx12 = int.TryParse(Str(main, "DriverVersion").Split('.')[0], out driverMajor) && driverMajor >= 20;
                 s.Add("型号", r.GpuName, r.GpuDiscrete ? ItemStatus.Good : ItemStatus.Info);
                 s.Add("类型", r.GpuDiscrete ? "独立显卡" : "集成显卡", ItemStatus.Info);
                 if (r.GpuVram > 0) s.Add("显存", Theme.FormatBytes(r.GpuVram), ItemStatus.Info);
@@ -484,6 +496,152 @@ namespace Norvotra.PcCheck
             page.Sections.Add(dev);
         }
 
+        // ---------- 系统 ----------
+
+        const string CurrentVersion = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+
+        static void ScanSystem(ScanResult r, PageData page)
+        {
+            Section os = new Section("操作系统");
+            List<ManagementBaseObject> oss = Wmi("SELECT * FROM Win32_OperatingSystem");
+            ManagementBaseObject o = oss.Count > 0 ? oss[0] : null;
+            r.OsName = o != null && Str(o, "Caption").Length > 0 ? Str(o, "Caption") : Convert.ToString(Reg(CurrentVersion, "ProductName"));
+            string build = Convert.ToString(Reg(CurrentVersion, "CurrentBuild"));
+            if (build.Length == 0 && o != null) build = Str(o, "BuildNumber");
+            object ubr = Reg(CurrentVersion, "UBR");
+            r.OsBuild = Join(" ", Convert.ToString(Reg(CurrentVersion, "DisplayVersion")), build.Length > 0 ? "(" + build + (ubr != null ? "." + ubr : "") + ")" : "");
+            int buildNo;
+            int.TryParse(build, out buildNo);
+            if (r.OsName.Length == 0) r.OsName = "未知";
+            os.Add("系统", Join(" · ", r.OsName, o == null ? "" : Str(o, "OSArchitecture")), buildNo >= 10240 ? ItemStatus.Good : ItemStatus.Warning,
+                buildNo >= 10240 ? r.OsName : "Windows 7 / 8 已停止支持");
+            os.Add("版本", r.OsBuild, ItemStatus.Info);
+            DateTime installed = o == null ? DateTime.MinValue : CimDate(Str(o, "InstallDate"));
+            r.InstallDate = installed == DateTime.MinValue ? "" : installed.ToString("yyyy-MM-dd");
+            os.Add("安装日期", r.InstallDate, ItemStatus.Info);
+            List<ManagementBaseObject> lic = Wmi("SELECT * FROM SoftwareLicensingProduct WHERE ApplicationID = '55c92734-d682-4d71-983e-d6ec3f16059f'");
+            r.Activated = lic.Any(l => Num(l, "LicenseStatus") == 1);
+            os.Add("激活状态", lic.Count == 0 ? "未能读取" : (r.Activated ? "已激活" : "未激活"), r.Activated ? ItemStatus.Good : ItemStatus.Warning);
+            os.Add("计算机名", r.MachineName, ItemStatus.Info);
+            os.Add("整机型号", r.MachineModel, ItemStatus.Info);
+
+            Section rt = new Section("运行库 / 游戏组件");
+            long release = RegNum(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full", "Release");
+            r.Net48 = release >= 528040;
+            rt.Add(".NET Framework", release < 0 ? "未安装 4.x" : Convert.ToString(Reg(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full", "Version")),
+                r.Net48 ? ItemStatus.Good : ItemStatus.Warning, r.Net48 ? "4.8 或更新" : "低于 4.8");
+            string vc = null;
+            foreach (string p in new[] { @"SOFTWARE\Microsoft\VisualStudio\14.0\VC\Runtimes\x64", @"SOFTWARE\WOW6432Node\Microsoft\VisualStudio\14.0\VC\Runtimes\x64" })
+                if (vc == null && RegNum(p, "Installed") == 1) vc = Convert.ToString(Reg(p, "Version"));
+            r.VcRuntime = vc != null;
+            rt.Add("VC++ 2015–2022 x64", r.VcRuntime ? vc : "未安装", r.VcRuntime ? ItemStatus.Good : ItemStatus.Warning);
+            r.Dx12 = r.Dx12 && buildNo >= 10240;
+            rt.Add("DirectX 12", r.Dx12 ? "支持" : "不支持或未知", r.Dx12 ? ItemStatus.Good : ItemStatus.Warning, "需要 Windows 10 及以上和 WDDM 2.0 以上的显卡驱动");
+
+            Section fw = new Section("固件与虚拟化");
+            long firmware = RegNum(@"SYSTEM\CurrentControlSet\Control", "PEFirmwareType");
+            fw.Add("启动方式", firmware == 2 ? "UEFI" : (firmware == 1 ? "传统 BIOS (Legacy)" : "未知"), firmware == 2 ? ItemStatus.Good : ItemStatus.Info);
+            r.SecureBootOn = RegNum(@"SYSTEM\CurrentControlSet\Control\SecureBoot\State", "UEFISecureBootEnabled") == 1;
+            fw.Add("安全启动", r.SecureBootOn ? "已开启" : "未开启", r.SecureBootOn ? ItemStatus.Good : ItemStatus.Info);
+            if (r.IsAdmin)
+            {
+                List<ManagementBaseObject> tpm = Wmi(@"root\CIMV2\Security\MicrosoftTpm", "SELECT * FROM Win32_Tpm");
+                r.TpmPresent = tpm.Count > 0;
+                r.TpmText = r.TpmPresent ? "TPM " + Str(tpm[0], "SpecVersion").Split(',')[0] + (Flag(tpm[0], "IsEnabled_InitialValue") ? " 已启用" : " 未启用") : "未检测到 TPM";
+            }
+            else r.TpmText = "需要管理员权限";
+            fw.Add("TPM", r.TpmText, r.TpmPresent ? ItemStatus.Good : ItemStatus.Info);
+            List<ManagementBaseObject> cpu = Wmi("SELECT * FROM Win32_Processor");
+            bool virt = cpu.Count > 0 && Flag(cpu[0], "VirtualizationFirmwareEnabled");
+            fw.Add("CPU 虚拟化", virt ? "已开启" : "未开启（可在 BIOS 中打开）", virt ? ItemStatus.Good : ItemStatus.Info);
+
+            Section st = new Section("系统状态");
+            r.PendingReboot = Key(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Component Based Servicing\RebootPending")
+                || Key(@"SOFTWARE\Microsoft\Windows\CurrentVersion\WindowsUpdate\Auto Update\RebootRequired");
+            st.Add("待重启", r.PendingReboot ? "有更新等待重启" : "无", r.PendingReboot ? ItemStatus.Warning : ItemStatus.Good);
+            DateTime last = DateTime.MinValue;
+            foreach (ManagementBaseObject q in Wmi("SELECT * FROM Win32_QuickFixEngineering"))
+            {
+                DateTime d;
+                if (DateTime.TryParseExact(Str(q, "InstalledOn"), new[] { "M/d/yyyy", "yyyyMMdd" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out d) && d > last) last = d;
+            }
+            r.LastUpdateDays = last == DateTime.MinValue ? -1 : (int)(DateTime.Now - last).TotalDays;
+            st.Add("最近更新", last == DateTime.MinValue ? "未能读取" : last.ToString("yyyy-MM-dd") + "（" + r.LastUpdateDays + " 天前）",
+                r.LastUpdateDays < 0 ? ItemStatus.Info : (r.LastUpdateDays > 90 ? ItemStatus.Warning : ItemStatus.Good));
+            List<ManagementBaseObject> plan = Wmi(@"root\CIMV2\power", "SELECT * FROM Win32_PowerPlan WHERE IsActive = True");
+            r.PowerPlan = plan.Count > 0 ? Str(plan[0], "ElementName") : "";
+            st.Add("电源计划", r.PowerPlan, ItemStatus.Info);
+            st.Add("内存占用", r.MemoryUsedPercent + "%", r.MemoryUsedPercent > 85 ? ItemStatus.Warning : ItemStatus.Good);
+            DateTime boot = o == null ? DateTime.MinValue : CimDate(Str(o, "LastBootUpTime"));
+            if (boot != DateTime.MinValue)
+            {
+                TimeSpan up = DateTime.Now - boot;
+                st.Add("已运行", (int)up.TotalDays + " 天 " + up.Hours + " 小时", up.TotalDays > 14 ? ItemStatus.Warning : ItemStatus.Info, "长时间不重启，更新与内存泄漏会积累");
+            }
+
+            page.Sections.Add(os);
+            page.Sections.Add(rt);
+            page.Sections.Add(fw);
+            page.Sections.Add(st);
+            page.Subtitle = Join(" · ", r.OsName, r.OsBuild, r.Activated ? "已激活" : "未激活");
+        }
+
+        // ---------- 安全 ----------
+
+        static void ScanSecurity(ScanResult r, PageData page)
+        {
+            Section av = new Section("杀毒 / 防火墙");
+            List<string> names = new List<string>();
+            foreach (ManagementBaseObject p in Wmi(@"root\SecurityCenter2", "SELECT * FROM AntiVirusProduct"))
+            {
+                string name = Str(p, "displayName");
+                bool on = (Num(p, "productState") & 0x1000) != 0;
+                if (on && name.IndexOf("Defender", StringComparison.OrdinalIgnoreCase) < 0) r.ThirdPartyAv = true;
+                if (on) names.Add(name);
+            }
+            List<ManagementBaseObject> mp = Wmi(@"root\Microsoft\Windows\Defender", "SELECT * FROM MSFT_MpComputerStatus");
+            if (mp.Count > 0)
+            {
+                r.DefenderOn = Flag(mp[0], "AntivirusEnabled") && Flag(mp[0], "RealTimeProtectionEnabled");
+                r.DefenderUpdated = Num(mp[0], "AntivirusSignatureAge") <= 7;
+            }
+            r.AntivirusText = names.Count > 0 ? string.Join("、", names) : "未检测到";
+            av.Add("杀毒软件", r.AntivirusText, r.DefenderOn || r.ThirdPartyAv ? ItemStatus.Good : ItemStatus.Bad);
+            av.Add("Defender 实时保护", r.DefenderOn ? "已开启" : (r.ThirdPartyAv ? "已由第三方杀毒接管" : "未开启"),
+                r.DefenderOn || r.ThirdPartyAv ? ItemStatus.Good : ItemStatus.Bad);
+            if (r.DefenderOn) av.Add("病毒库", r.DefenderUpdated ? "最新" : "超过 7 天未更新", r.DefenderUpdated ? ItemStatus.Good : ItemStatus.Warning);
+            int on2 = 0, known = 0;
+            foreach (string prof in new[] { "DomainProfile", "StandardProfile", "PublicProfile" })
+            {
+                long v = RegNum(@"SYSTEM\CurrentControlSet\Services\SharedAccess\Parameters\FirewallPolicy\" + prof, "EnableFirewall");
+                if (v < 0) continue;
+                known++;
+                if (v == 1) on2++;
+            }
+            r.FirewallOn = known > 0 && on2 == known;
+            r.FirewallPartial = on2 > 0 && on2 < known;
+            av.Add("防火墙", known == 0 ? "未能读取" : (r.FirewallOn ? "全部开启" : (r.FirewallPartial ? "部分网络已关闭（" + on2 + " / " + known + " 开启）" : "已关闭")),
+                known == 0 ? ItemStatus.Info : (r.FirewallOn ? ItemStatus.Good : (r.FirewallPartial ? ItemStatus.Warning : ItemStatus.Bad)));
+
+            Section sys = new Section("系统防护");
+            r.UacOn = RegNum(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Policies\System", "EnableLUA") == 1;
+            sys.Add("用户账户控制 (UAC)", r.UacOn ? "已开启" : "已关闭", r.UacOn ? ItemStatus.Good : ItemStatus.Warning);
+            if (r.IsAdmin)
+            {
+                List<ManagementBaseObject> vol = Wmi(@"root\CIMV2\Security\MicrosoftVolumeEncryption", "SELECT * FROM Win32_EncryptableVolume WHERE DriveLetter = 'C:'");
+                r.BitLockerKnown = vol.Count > 0;
+                r.BitLockerOn = vol.Count > 0 && Num(vol[0], "ProtectionStatus") == 1;
+            }
+            sys.Add("BitLocker（系统盘）", !r.IsAdmin ? "需要管理员权限" : (!r.BitLockerKnown ? "未能读取" : (r.BitLockerOn ? "已加密" : "未加密")),
+                r.BitLockerOn ? ItemStatus.Good : ItemStatus.Info);
+            sys.Add("安全启动", r.SecureBootOn ? "已开启" : "未开启", r.SecureBootOn ? ItemStatus.Good : ItemStatus.Info);
+            sys.Add("TPM", r.TpmText, r.TpmPresent ? ItemStatus.Good : ItemStatus.Info);
+
+            page.Sections.Add(av);
+            page.Sections.Add(sys);
+            page.Subtitle = "杀毒：" + r.AntivirusText + " · 防火墙" + (r.FirewallOn ? "开启" : "未全开") + " · UAC " + (r.UacOn ? "开启" : "关闭");
+        }
+
         // ---------- 计分 ----------
 
         static void Score(ScanResult r, int sticks, bool diskFailing)
@@ -520,6 +678,29 @@ namespace Norvotra.PcCheck
 
             if (r.BatteryHealth >= 0 && r.BatteryHealth < 60)
                 f.Add(new Finding(ItemStatus.Warning, "电池损耗较大", "电池健康度只有 " + r.BatteryHealth + "%", "续航明显变短时可更换电池"));
+
+            int sys = SystemPoints(r);
+            r.Scores.Add(new ScoreItem("system", "系统", sys, 10, r.OsName + (r.Activated ? "" : "，未激活")));
+            if (!r.Activated)
+                f.Add(new Finding(ItemStatus.Warning, "系统未激活", r.OsName + " 没有激活", "使用正版密钥激活，避免功能受限"));
+            if (r.LastUpdateDays > 90)
+                f.Add(new Finding(ItemStatus.Warning, "系统很久没有更新", "最近一次更新在 " + r.LastUpdateDays + " 天前", "打开 Windows 更新安装最新补丁"));
+            if (r.PendingReboot)
+                f.Add(new Finding(ItemStatus.Info, "有更新等待重启", "部分更新要重启后才生效", "空闲时重启一次电脑"));
+            if (!r.Net48 || !r.VcRuntime)
+                f.Add(new Finding(ItemStatus.Warning, "缺少常用运行库", (!r.Net48 ? ".NET Framework 4.8 " : "") + (!r.VcRuntime ? "VC++ 2015–2022 x64" : ""), "安装缺少的运行库，很多游戏和论坛工具离不开它们"));
+
+            int sec = SecurityPoints(r);
+            r.Scores.Add(new ScoreItem("security", "安全", sec, 5, r.AntivirusText + (r.FirewallOn ? "，防火墙开启" : "，防火墙未全开")));
+            if (!r.DefenderOn && !r.ThirdPartyAv)
+                f.Add(new Finding(ItemStatus.Bad, "没有开启杀毒软件", "Defender 实时保护关闭，也没有检测到其他杀毒软件", "打开 Windows 安全中心开启实时保护，或安装一款杀毒软件"));
+            else if (r.DefenderOn && !r.DefenderUpdated && !r.ThirdPartyAv)
+                f.Add(new Finding(ItemStatus.Warning, "病毒库过旧", "Defender 病毒库超过 7 天没有更新", "在 Windows 安全中心检查更新"));
+            if (!r.FirewallOn)
+                f.Add(new Finding(r.FirewallPartial ? ItemStatus.Warning : ItemStatus.Bad, r.FirewallPartial ? "防火墙部分关闭" : "防火墙已关闭",
+                    r.FirewallPartial ? "有的网络类型没有开防火墙" : "所有网络类型的防火墙都关着", "在 Windows 安全中心把防火墙全部打开"));
+            if (!r.UacOn)
+                f.Add(new Finding(ItemStatus.Warning, "用户账户控制已关闭", "程序可以不经确认获得管理员权限", "在控制面板把 UAC 调回默认级别"));
 
             r.TotalScore = r.Scores.Sum(x => x.Score);
             r.Grade = GradeOf(r.TotalScore);
@@ -558,6 +739,24 @@ namespace Norvotra.PcCheck
             if (!discrete) return vram > 0 ? 5 : 0;
             long gb = vram >> 30;
             return gb >= 8 ? 15 : gb >= 6 ? 13 : gb >= 4 ? 11 : 8;
+        }
+
+        internal static int SystemPoints(ScanResult r)
+        {
+            int p = 10;
+            if (!r.Activated) p -= 2;
+            if (r.LastUpdateDays > 90) p -= 3;
+            else if (r.LastUpdateDays > 30 || r.LastUpdateDays < 0) p -= 1;
+            if (r.PendingReboot) p -= 1;
+            if (!r.Net48) p -= 1;
+            if (!r.VcRuntime) p -= 1;
+            if (!r.Dx12) p -= 1;
+            return Math.Max(0, p);
+        }
+
+        internal static int SecurityPoints(ScanResult r)
+        {
+            return (r.DefenderOn || r.ThirdPartyAv ? 2 : 0) + (r.FirewallOn ? 1 : 0) + (r.UacOn ? 1 : 0) + (r.SecureBootOn || r.BitLockerOn ? 1 : 0);
         }
 
         internal static string GradeOf(int total)
@@ -618,6 +817,33 @@ namespace Norvotra.PcCheck
             DateTime d;
             if (s.Length >= 14 && DateTime.TryParseExact(s.Substring(0, 14), "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out d)) return d;
             return DateTime.MinValue;
+        }
+
+        // 注册表只读：键或值不存在都得到 null
+        static object Reg(string path, string name)
+        {
+            try
+            {
+                using (RegistryKey k = Registry.LocalMachine.OpenSubKey(path, false))
+                    return k == null ? null : k.GetValue(name);
+            }
+            catch { return null; }
+        }
+
+        static long RegNum(string path, string name)
+        {
+            try { return Convert.ToInt64(Reg(path, name) ?? -1L, CultureInfo.InvariantCulture); }
+            catch { return -1; }
+        }
+
+        static bool Key(string path)
+        {
+            try
+            {
+                using (RegistryKey k = Registry.LocalMachine.OpenSubKey(path, false))
+                    return k != null;
+            }
+            catch { return false; }
         }
 
         static List<ManagementBaseObject> Wmi(string query)

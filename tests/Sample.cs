@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using Microsoft.Win32;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -36,5 +37,18 @@ namespace Norvotra.PcCheck.Tests
         }
 
         public static string Ini { get { return File.ReadAllText(Path.Combine(Dir, "wmi.ini")); } }
+
+        // 临时改一个 LocalMachine 值（null 即删除）再跑 body；只写 test.sh 复制出来的注册表
+        public static void WithRegistry(string path, string name, object value, Action body)
+        {
+            Assert.NotNull(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"));
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(path))
+            {
+                object old = k.GetValue(name);
+                if (value == null) k.DeleteValue(name, false); else k.SetValue(name, value);
+                try { body(); }
+                finally { if (old == null) k.DeleteValue(name, false); else k.SetValue(name, old); }
+            }
+        }
     }
 }

@@ -16,6 +16,7 @@ fi
 dotnet build tests/PcCheck.Tests.csproj -c Release -nologo -v q
 
 # Mono 会往注册表目录里写标记文件：用一份副本，样本本身不动
+export PATH="$here/stubs/sample-pc:$PATH"   # netsh 替身
 export MONO_REGISTRY_PATH=$(mktemp -d)
 cp -r stubs/sample-pc/registry/. "$MONO_REGISTRY_PATH"
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"

@@ -6,8 +6,10 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Globalization;
 using System.Linq;
+using System.Configuration;
 using System.Management;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Security.Principal;
 using System.Threading;
 using System.Windows.Forms;
@@ -226,6 +228,10 @@ namespace Norvotra.PcCheck
             PageData sys = new PageData("system", "系统环境", "");
             r.Pages.Add(sys);
             ScanSystem(r, sys);
+            Step(progress, token, 55, quick ? "正在读取网络连接…" : "正在检测网络与论坛连通性…");
+            PageData net = new PageData("network", "网络连接", "");
+            r.Pages.Add(net);
+            ScanNetwork(r, net, quick, token);
             Step(progress, token, 80, "正在检查安全状态…");
             PageData sec = new PageData("security", "安全状态", "");
             r.Pages.Add(sec);
@@ -586,6 +592,167 @@ namespace Norvotra.PcCheck
             page.Subtitle = Join(" · ", r.OsName, r.OsBuild, r.Activated ? "已激活" : "未激活");
         }
 
+        // ---------- 网络 ----------
+
+        // 只向设置里的论坛地址和 DNS 服务器发包
+        static void ScanNetwork(ScanResult r, PageData page, bool quick, CancellationToken token)
+        {
+            NetworkSummary n = r.Network;
+            Section conn = new Section("连接概况");
+            NetworkInterface nic = null;
+            try
+            {
+                foreach (NetworkInterface i in NetworkInterface.GetAllNetworkInterfaces())
+                {
+                    if (i.OperationalStatus != OperationalStatus.Up || i.NetworkInterfaceType == NetworkInterfaceType.Loopback || i.NetworkInterfaceType == NetworkInterfaceType.Tunnel) continue;
+                    if (nic == null || (nic.GetIPProperties().GatewayAddresses.Count == 0 && i.GetIPProperties().GatewayAddresses.Count > 0)) nic = i;
+                }
+            }
+            catch { }
+            n.Online = nic != null;
+            conn.Add("网络状态", n.Online ? "已连接" : "未连接", n.Online ? ItemStatus.Good : ItemStatus.Bad);
+            if (nic != null)
+            {
+                IPInterfaceProperties ip = nic.GetIPProperties();
+                n.Adapter = Join(" · ", nic.Name, nic.Description == nic.Name ? "" : nic.Description);
+                n.LocalIp = Mask(string.Join(", ", ip.UnicastAddresses.Where(a => a.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).Select(a => a.Address.ToString())), r.Sensitive);
+                n.Gateway = Mask(string.Join(", ", ip.GatewayAddresses.Select(g => g.Address.ToString())), r.Sensitive);
+                n.Dns = string.Join(", ", ip.DnsAddresses.Select(d => d.ToString()));
+                conn.Add("网卡", n.Adapter + (nic.Speed > 0 ? " · " + nic.Speed / 1000000 + " Mbps" : ""), ItemStatus.Info);
+                conn.Add("本机 IP", n.LocalIp, ItemStatus.Info);
+                conn.Add("网关", n.Gateway, ItemStatus.Info);
+                conn.Add("DNS", n.Dns, ItemStatus.Info);
+                conn.Add("MAC", Mask(string.Join(":", nic.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("X2"))), r.Sensitive), ItemStatus.Info);
+            }
+
+            Section forum = new Section("论坛连通性");
+            Section lat = new Section("网络延迟");
+            string url = ConfigurationManager.AppSettings["ForumUrl"] ?? "";
+            string dnsServer = ConfigurationManager.AppSettings["DnsServer"] ?? "";
+            forum.Add("论坛地址", url, ItemStatus.Info);
+            if (quick)
+            {
+                forum.Add("连通性", "快速体检已跳过", ItemStatus.Info);
+                lat.Add("延迟", "快速体检已跳过", ItemStatus.Info);
+            }
+            else
+            {
+                ProbeForum(n, url, token);
+                token.ThrowIfCancellationRequested();
+                bool ok = n.HttpStatus >= 200 && n.HttpStatus < 400;
+                forum.Add("HTTP 状态", n.HttpStatus > 0 ? n.HttpStatus.ToString() : "无法连接", ok ? ItemStatus.Good : ItemStatus.Bad, n.HttpError.Length > 0 ? n.HttpError : "论坛正常响应");
+                if (n.HttpTtfb >= 0) forum.Add("首字节时间", n.HttpTtfb + " ms", n.HttpTtfb <= 800 ? ItemStatus.Good : ItemStatus.Warning);
+                forum.Add("DNS 解析", n.DnsMs >= 0 ? n.DnsMs + " ms" : "失败", n.DnsMs >= 0 && n.DnsMs <= 100 ? ItemStatus.Good : ItemStatus.Warning);
+
+                string host = "";
+                try { host = new Uri(url).Host; } catch { }
+                long[] forumPings = Pings(host, 4);
+                n.LatencyForum = forumPings.Length > 0 ? (long)forumPings.Average() : -1;
+                n.Loss = (4 - forumPings.Length) * 100 / 4;
+                token.ThrowIfCancellationRequested();
+                long[] dnsPings = Pings(dnsServer, 2);
+                n.LatencyDns = dnsPings.Length > 0 ? (long)dnsPings.Average() : -1;
+                lat.Add("论坛延迟", n.LatencyForum >= 0 ? n.LatencyForum + " ms" : "无响应", n.LatencyForum < 0 ? ItemStatus.Info : (n.LatencyForum <= 150 ? ItemStatus.Good : ItemStatus.Warning));
+                lat.Add("丢包率", n.Loss + "%", n.Loss == 0 ? ItemStatus.Good : (n.Loss < 100 ? ItemStatus.Warning : ItemStatus.Info));
+                lat.Add("DNS 服务器延迟", dnsServer + " · " + (n.LatencyDns >= 0 ? n.LatencyDns + " ms" : "无响应"), n.LatencyDns >= 0 ? ItemStatus.Good : ItemStatus.Info);
+            }
+
+            Section wifi = new Section("Wi-Fi / 代理");
+            foreach (string line in Netsh("wlan show interfaces").Split('\n'))
+            {
+                int c = line.IndexOf(':');
+                if (c < 0) continue;
+                string key = line.Substring(0, c).Trim(), val = line.Substring(c + 1).Trim();
+                int sig;
+                if (key == "SSID") n.Ssid = val;
+                else if ((key == "Signal" || key == "信号") && int.TryParse(val.TrimEnd('%'), out sig)) n.WifiSignal = sig;
+            }
+            wifi.Add("Wi-Fi", n.Ssid.Length > 0 ? n.Ssid + (n.WifiSignal >= 0 ? " · 信号 " + n.WifiSignal + "%" : "") : "未连接 Wi-Fi",
+                n.Ssid.Length == 0 ? ItemStatus.Info : (n.WifiSignal >= 50 ? ItemStatus.Good : ItemStatus.Warning));
+            try
+            {
+                using (RegistryKey k = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings", false))
+                {
+                    n.Proxied = k != null && Convert.ToInt64(k.GetValue("ProxyEnable") ?? 0) == 1;
+                    n.ProxyServer = n.Proxied ? Convert.ToString(k.GetValue("ProxyServer")) : "";
+                }
+            }
+            catch { }
+            wifi.Add("代理", n.Proxied ? "已开启 · " + n.ProxyServer : "未使用", n.Proxied ? ItemStatus.Warning : ItemStatus.Good);
+
+            page.Sections.Add(conn);
+            page.Sections.Add(forum);
+            page.Sections.Add(lat);
+            page.Sections.Add(wifi);
+            page.Subtitle = Join(" · ", n.Online ? "已联网" : "未联网", n.HttpStatus > 0 ? "论坛 HTTP " + n.HttpStatus : "", n.LatencyForum >= 0 ? "延迟 " + n.LatencyForum + " ms" : "");
+        }
+
+        static void ProbeForum(NetworkSummary n, string url, CancellationToken token)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            try
+            {
+                n.DnsMs = -1;
+                Dns.GetHostAddresses(new Uri(url).Host);
+                n.DnsMs = sw.ElapsedMilliseconds;
+                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
+                req.Timeout = 8000;
+                req.UserAgent = "PcCheck/1.0";
+                sw.Restart();
+                using (token.Register(req.Abort))
+                using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse())
+                {
+                    n.HttpTtfb = sw.ElapsedMilliseconds;
+                    n.HttpStatus = (int)resp.StatusCode;
+                }
+            }
+            catch (WebException ex)
+            {
+                HttpWebResponse resp = ex.Response as HttpWebResponse;
+                if (resp != null) { n.HttpStatus = (int)resp.StatusCode; n.HttpTtfb = sw.ElapsedMilliseconds; resp.Close(); }
+                n.HttpError = ex.Message;
+            }
+            catch (Exception ex) { n.HttpError = ex.Message; }
+        }
+
+        // 成功的往返时间（ms）
+        static long[] Pings(string host, int count)
+        {
+            List<long> ok = new List<long>();
+            if (host.Length == 0) return ok.ToArray();
+            try
+            {
+                using (Ping p = new Ping())
+                {
+                    for (int i = 0; i < count; i++)
+                    {
+                        PingReply reply = p.Send(host, 1000);
+                        if (reply.Status == IPStatus.Success) ok.Add(reply.RoundtripTime);
+                    }
+                }
+            }
+            catch { }
+            return ok.ToArray();
+        }
+
+        static string Netsh(string args)
+        {
+            try
+            {
+                ProcessStartInfo psi = new ProcessStartInfo("netsh", args);
+                psi.UseShellExecute = false;
+                psi.RedirectStandardOutput = true;
+                psi.CreateNoWindow = true;
+                using (Process p = Process.Start(psi))
+                {
+                    string output = p.StandardOutput.ReadToEnd();
+                    p.WaitForExit(3000);
+                    return output;
+                }
+            }
+            catch { return ""; }
+        }
+
         // ---------- 安全 ----------
 
         static void ScanSecurity(ScanResult r, PageData page)
@@ -690,6 +857,20 @@ namespace Norvotra.PcCheck
             if (!r.Net48 || !r.VcRuntime)
                 f.Add(new Finding(ItemStatus.Warning, "缺少常用运行库", (!r.Net48 ? ".NET Framework 4.8 " : "") + (!r.VcRuntime ? "VC++ 2015–2022 x64" : ""), "安装缺少的运行库，很多游戏和论坛工具离不开它们"));
 
+            NetworkSummary n = r.Network;
+            int netp = NetworkPoints(n);
+            r.Scores.Add(new ScoreItem("network", "网络", netp, 10, !n.Online ? "未联网" : (n.HttpStatus > 0 ? "论坛 HTTP " + n.HttpStatus + (n.LatencyForum >= 0 ? "，延迟 " + n.LatencyForum + " ms" : "") : "论坛未连通")));
+            if (n.HttpStatus == 0 && n.HttpError.Length > 0)
+                f.Add(new Finding(ItemStatus.Bad, "论坛无法访问", n.HttpError, "检查网络连接、代理设置，或稍后再试"));
+            else if (n.HttpStatus >= 400)
+                f.Add(new Finding(ItemStatus.Warning, "论坛返回错误", "HTTP " + n.HttpStatus, "稍后再试；持续出现请到论坛反馈"));
+            if (n.LatencyForum > 150)
+                f.Add(new Finding(ItemStatus.Warning, "论坛延迟较高", "平均 " + n.LatencyForum + " ms", "换用有线网络，或关闭占用带宽的下载"));
+            if (n.Loss > 0 && n.Loss < 100)
+                f.Add(new Finding(ItemStatus.Warning, "网络有丢包", "丢包率 " + n.Loss + "%", "检查网线或 Wi-Fi 信号，重启路由器"));
+            if (n.Proxied)
+                f.Add(new Finding(ItemStatus.Info, "正在使用代理", n.ProxyServer, "访问论坛异常时可先关闭代理再试"));
+
             int sec = SecurityPoints(r);
             r.Scores.Add(new ScoreItem("security", "安全", sec, 5, r.AntivirusText + (r.FirewallOn ? "，防火墙开启" : "，防火墙未全开")));
             if (!r.DefenderOn && !r.ThirdPartyAv)
@@ -752,6 +933,14 @@ namespace Norvotra.PcCheck
             if (!r.VcRuntime) p -= 1;
             if (!r.Dx12) p -= 1;
             return Math.Max(0, p);
+        }
+
+        internal static int NetworkPoints(NetworkSummary n)
+        {
+            if (!n.Online) return 0;
+            return 2 + (n.HttpStatus >= 200 && n.HttpStatus < 400 ? 4 : 0)
+                + (n.LatencyForum < 0 ? 0 : n.LatencyForum <= 50 ? 2 : n.LatencyForum <= 150 ? 1 : 0)
+                + (n.Loss == 0 ? 1 : 0) + (n.DnsMs >= 0 && n.DnsMs <= 100 ? 1 : 0);
         }
 
         internal static int SecurityPoints(ScanResult r)

@@ -21,18 +21,18 @@ namespace Norvotra.PcCheck.Tests
             }
         }
 
-        public static ScanResult Scan(bool sensitive = false)
+        public static ScanResult Scan(bool sensitive = false, bool quick = true)
         {
-            return ScanWith(File.ReadAllText(Path.Combine(Dir, "wmi.ini")), sensitive);
+            return ScanWith(Ini, sensitive, quick);
         }
 
-        // 样本数据加上（同名属性覆盖在前）或换成给定的 WMI 文本
-        public static ScanResult ScanWith(string wmi, bool sensitive = false)
+        // 换成给定的 WMI 文本；quick 时不做网络探测
+        public static ScanResult ScanWith(string wmi, bool sensitive = false, bool quick = true)
         {
             string path = Path.GetTempFileName();
             File.WriteAllText(path, wmi);
             Environment.SetEnvironmentVariable("WMI_DATA", path);
-            try { return Scanner.ScanAll(null, CancellationToken.None, true, sensitive); }
+            try { return Scanner.ScanAll(null, CancellationToken.None, quick, sensitive); }
             finally { File.Delete(path); }
         }
 

@@ -12,6 +12,8 @@ export PATH="$sample:$PATH"
 # Mono 会往注册表目录里写标记文件：用一份副本，样本本身不动
 export MONO_REGISTRY_PATH=$(mktemp -d)
 cp -r "$sample/registry/." "$MONO_REGISTRY_PATH"
+home=$(mktemp -d)   # 样本用户目录：.mono/registry 是 CurrentUser 注册表
+cp -r "$sample/home/." "$home"
 
 # 本机论坛地址没人应答时，临时起一个本地 HTTP 服务当论坛
 url=$(sed -n 's/.*key="ForumUrl" value="\([^"]*\)".*/\1/p' "$here/src/App.config")
@@ -27,4 +29,4 @@ case "$url" in
         ;;
 esac
 
-mono "$exe" "$@"
+HOME="$home" mono "$exe" "$@"

@@ -19,10 +19,12 @@ dotnet build tests/PcCheck.Tests.csproj -c Release -nologo -v q
 export PATH="$here/stubs/sample-pc:$PATH"   # netsh 替身
 export MONO_REGISTRY_PATH=$(mktemp -d)
 cp -r stubs/sample-pc/registry/. "$MONO_REGISTRY_PATH"
+home=$(mktemp -d)   # 样本用户目录：.mono/registry 是 CurrentUser 注册表
+cp -r stubs/sample-pc/home/. "$home"
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 log=$(mktemp)
 status=0
-xvfb-run -a mono "$runner" tests/bin/Release/net48/PcCheck.Tests.dll -noshadow 2>&1 | tee "$log" || status=$?
+HOME="$home" xvfb-run -a mono "$runner" tests/bin/Release/net48/PcCheck.Tests.dll -noshadow 2>&1 | tee "$log" || status=$?
 summary=$(grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*' "$log" | tail -n 1)
 rm -f "$log"
 if [ -z "$summary" ]; then echo "0 passed, 1 failed"; exit 1; fi

@@ -236,6 +236,10 @@ namespace Norvotra.PcCheck
             PageData sec = new PageData("security", "安全状态", "");
             r.Pages.Add(sec);
             ScanSecurity(r, sec);
+            Step(progress, token, 88, "正在读取软件环境…");
+            PageData soft = new PageData("software", "软件环境", "");
+            r.Pages.Add(soft);
+            ScanSoftware(r, soft);
 
             Step(progress, token, 95, "正在计算评分…");
             Score(r, sticks, diskFailing);
@@ -669,15 +673,8 @@ namespace Norvotra.PcCheck
             }
             wifi.Add("Wi-Fi", n.Ssid.Length > 0 ? n.Ssid + (n.WifiSignal >= 0 ? " · 信号 " + n.WifiSignal + "%" : "") : "未连接 Wi-Fi",
                 n.Ssid.Length == 0 ? ItemStatus.Info : (n.WifiSignal >= 50 ? ItemStatus.Good : ItemStatus.Warning));
-            try
-            {
-                using (RegistryKey k = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings", false))
-                {
-                    n.Proxied = k != null && Convert.ToInt64(k.GetValue("ProxyEnable") ?? 0) == 1;
-                    n.ProxyServer = n.Proxied ? Convert.ToString(k.GetValue("ProxyServer")) : "";
-                }
-            }
-            catch { }
+            n.Proxied = Convert.ToString(Reg(Registry.CurrentUser, @"Software\Microsoft\Windows\CurrentVersion\Internet Settings", "ProxyEnable")) == "1";
+            n.ProxyServer = n.Proxied ? Convert.ToString(Reg(Registry.CurrentUser, @"Software\Microsoft\Windows\CurrentVersion\Internet Settings", "ProxyServer")) : "";
             wifi.Add("代理", n.Proxied ? "已开启 · " + n.ProxyServer : "未使用", n.Proxied ? ItemStatus.Warning : ItemStatus.Good);
 
             page.Sections.Add(conn);
@@ -809,11 +806,98 @@ namespace Norvotra.PcCheck
             page.Subtitle = "杀毒：" + r.AntivirusText + " · 防火墙" + (r.FirewallOn ? "开启" : "未全开") + " · UAC " + (r.UacOn ? "开启" : "关闭");
         }
 
+        // ---------- 软件 ----------
+
+        static void ScanSoftware(ScanResult r, PageData page)
+        {
+            Section apps = new Section("已安装程序");
+            SortedDictionary<string, string> names = new SortedDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (RegistryKey root in new[] { Registry.LocalMachine, Registry.CurrentUser })
+                foreach (string path in new[] { @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall" })
+                    foreach (RegistryKey k in SubKeys(root, path))
+                        using (k)
+                        {
+                            string name = Convert.ToString(k.GetValue("DisplayName"));
+                            if (name.Length > 0 && Convert.ToString(k.GetValue("SystemComponent")) != "1")
+                                names[name] = Join(" · ", Convert.ToString(k.GetValue("DisplayVersion")), Convert.ToString(k.GetValue("Publisher")));
+                        }
+            r.InstalledAppCount = names.Count;
+            apps.Add("程序数量", names.Count + " 个", ItemStatus.Info);
+            foreach (KeyValuePair<string, string> a in names.Take(8))
+                apps.Add("程序", a.Key + (a.Value.Length > 0 ? " · " + a.Value : ""), ItemStatus.Info);
+            if (names.Count > 8) apps.Note = "其余 " + (names.Count - 8) + " 个见 “设置 → 应用”。";
+
+            Section web = new Section("浏览器");
+            List<string> browsers = new List<string>();
+            foreach (RegistryKey root in new[] { Registry.LocalMachine, Registry.CurrentUser })
+                foreach (RegistryKey k in SubKeys(root, @"SOFTWARE\Clients\StartMenuInternet"))
+                    using (k)
+                    {
+                        string name = Convert.ToString(k.GetValue(""));
+                        if (name.Length > 0 && !browsers.Contains(name)) browsers.Add(name);
+                    }
+            web.Add("已安装", browsers.Count > 0 ? string.Join("、", browsers) : "未能读取", ItemStatus.Info);
+            string progId = Convert.ToString(Reg(Registry.CurrentUser, @"Software\Microsoft\Windows\Shell\Associations\UrlAssociations\http\UserChoice", "ProgId"));
+            string def = progId.StartsWith("ChromeHTML") ? "Google Chrome" : progId.StartsWith("MSEdge") ? "Microsoft Edge" : progId.StartsWith("FirefoxURL") ? "Mozilla Firefox" : progId;
+            web.Add("默认浏览器", def.Length > 0 ? def : "未设置", ItemStatus.Info);
+
+            Section run = new Section("开机启动项");
+            List<InfoItem> items = new List<InfoItem>();
+            foreach (RegistryKey root in new[] { Registry.LocalMachine, Registry.CurrentUser })
+            {
+                try
+                {
+                    using (RegistryKey k = root.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", false))
+                        if (k != null)
+                            foreach (string v in k.GetValueNames())
+                                if (v.Length > 0) items.Add(new InfoItem(root == Registry.LocalMachine ? "所有用户" : "当前用户", v, ItemStatus.Info, Convert.ToString(k.GetValue(v))));
+                }
+                catch { }
+            }
+            r.StartupCount = items.Count;
+            run.Add("启动项数量", items.Count + " 个", items.Count > 10 ? ItemStatus.Warning : ItemStatus.Good, "超过 10 个会拖慢开机");
+            run.Items.AddRange(items);
+
+            Section pref = new Section("系统偏好");
+            object light = Reg(Registry.CurrentUser, @"Software\Microsoft\Windows\CurrentVersion\Themes\Personalize", "AppsUseLightTheme");
+            pref.Add("应用主题", light == null ? "默认（浅色）" : (Convert.ToString(light) == "0" ? "深色" : "浅色"), ItemStatus.Info);
+            bool extShown = Convert.ToString(Reg(Registry.CurrentUser, @"Software\Microsoft\Windows\CurrentVersion\Explorer\Advanced", "HideFileExt")) == "0";
+            pref.Add("文件扩展名", extShown ? "显示" : "隐藏", extShown ? ItemStatus.Good : ItemStatus.Warning, "隐藏扩展名时，病毒容易把 .exe 伪装成文档");
+            object dpi = Reg(Registry.CurrentUser, @"Control Panel\Desktop", "LogPixels");
+            pref.Add("显示缩放", dpi == null ? "100%（默认）" : Convert.ToInt32(dpi) * 100 / 96 + "%", ItemStatus.Info);
+            pref.Add("电源计划", r.PowerPlan, ItemStatus.Info);
+
+            page.Sections.Add(apps);
+            page.Sections.Add(web);
+            page.Sections.Add(run);
+            page.Sections.Add(pref);
+            page.Subtitle = r.InstalledAppCount + " 个程序 · " + browsers.Count + " 个浏览器 · " + r.StartupCount + " 个启动项";
+            if (!extShown)
+                r.Findings.Add(new Finding(ItemStatus.Info, "文件扩展名被隐藏", "看不到 .exe、.docx 这类后缀", "在资源管理器“查看”里勾选“文件扩展名”，防止伪装成文档的病毒"));
+        }
+
+        static List<RegistryKey> SubKeys(RegistryKey root, string path)
+        {
+            List<RegistryKey> list = new List<RegistryKey>();
+            try
+            {
+                using (RegistryKey k = root.OpenSubKey(path, false))
+                    if (k != null)
+                        foreach (string s in k.GetSubKeyNames())
+                        {
+                            RegistryKey sub = k.OpenSubKey(s, false);
+                            if (sub != null) list.Add(sub);
+                        }
+            }
+            catch { }
+            return list;
+        }
+
         // ---------- 计分 ----------
 
         static void Score(ScanResult r, int sticks, bool diskFailing)
         {
-            List<Finding> f = new List<Finding>();
+            List<Finding> f = new List<Finding>(r.Findings);
 
             int cpu = CpuPoints(r.CpuThreads, r.CpuMaxClock);
             r.Scores.Add(new ScoreItem("cpu", "处理器", cpu, 20, r.CpuThreads == 0 ? "未能读取处理器" : r.CpuThreads + " 线程" + (cpu >= 15 ? "，多任务与游戏都够用" : "，多开程序时可能吃力")));
@@ -870,6 +954,9 @@ namespace Norvotra.PcCheck
                 f.Add(new Finding(ItemStatus.Warning, "网络有丢包", "丢包率 " + n.Loss + "%", "检查网线或 Wi-Fi 信号，重启路由器"));
             if (n.Proxied)
                 f.Add(new Finding(ItemStatus.Info, "正在使用代理", n.ProxyServer, "访问论坛异常时可先关闭代理再试"));
+
+            if (r.StartupCount > 10)
+                f.Add(new Finding(ItemStatus.Warning, "开机启动项较多", r.StartupCount + " 个程序随开机启动", "在任务管理器“启动”页关掉不需要的项目"));
 
             int sec = SecurityPoints(r);
             r.Scores.Add(new ScoreItem("security", "安全", sec, 5, r.AntivirusText + (r.FirewallOn ? "，防火墙开启" : "，防火墙未全开")));
@@ -1011,9 +1098,14 @@ namespace Norvotra.PcCheck
         // 注册表只读：键或值不存在都得到 null
         static object Reg(string path, string name)
         {
+            return Reg(Registry.LocalMachine, path, name);
+        }
+
+        static object Reg(RegistryKey root, string path, string name)
+        {
             try
             {
-                using (RegistryKey k = Registry.LocalMachine.OpenSubKey(path, false))
+                using (RegistryKey k = root.OpenSubKey(path, false))
                     return k == null ? null : k.GetValue(name);
             }
             catch { return null; }

@@ -93,12 +93,28 @@ namespace Norvotra.PcCheck.Tests
         }
 
         [Fact]
-        public void SerialsAreMaskedUnlessSensitive()
+        public void MaskKeepsFourCharactersAndSeparators()
         {
             Assert.Equal("S64D***********", Scanner.Mask("S64DNL0T512345A", false));
+            Assert.Equal("04:4*:**:**:**:**", Scanner.Mask("04:42:1A:5C:3E:7B", false));
+            Assert.Equal("192.***.*.**", Scanner.Mask("192.168.1.23", false));
             Assert.Equal("S64DNL0T512345A", Scanner.Mask("S64DNL0T512345A", true));
-            Assert.DoesNotContain("S64DNL0T512345A", Sample.Scan(false).ReportText);
-            Assert.Contains("S64DNL0T512345A", Sample.Scan(true).ReportText);
+        }
+
+        [Fact]
+        public void SoftwarePageComesFromBothRegistryHives()
+        {
+            ScanResult r = Sample.Scan();
+            PageData p = r.Page("software");
+            Assert.Equal(new[] { "已安装程序", "浏览器", "开机启动项", "系统偏好" }, p.Sections.Select(s => s.Title));
+            Assert.Equal(10, r.InstalledAppCount); // 含 WOW6432Node 与 HKCU，不含系统组件和无名项
+            Assert.Contains(p.Sections[0].Items, i => i.Value.StartsWith("Microsoft OneDrive"));
+            Assert.DoesNotContain(p.Sections[0].Items, i => i.Value.Contains("Minimum Runtime"));
+            Assert.Contains("Google Chrome", p.Sections[1].Items[0].Value);
+            Assert.Equal("Google Chrome", p.Sections[1].Items[1].Value);
+            Assert.Equal(6, r.StartupCount);
+            Assert.Equal(new[] { "深色", "隐藏", "125%", "平衡" }, p.Sections[3].Items.Select(i => i.Value));
+            Assert.Contains(r.Findings, f => f.Title == "文件扩展名被隐藏");
         }
 
         class SyncProgress : IProgress<ScanProgress>

@@ -53,6 +53,35 @@ namespace Norvotra.PcCheck.Tests
             File.Delete(path);
         }
 
+        [Fact]
+        public void SensitiveCheckRescansShowingThenMaskingSerialsMacAndIp()
+        {
+            System.Environment.SetEnvironmentVariable("WMI_DATA", Path.Combine(Sample.Dir, "wmi.ini"));
+            using (MainForm f = new MainForm("report", false, false))
+            {
+                CheckBox box = Field<ReportPage>(f, "_reportPage").Controls.OfType<CheckBox>().First();
+                box.Checked = true;
+                ScanResult shown = WaitForScan(f);
+                box.Checked = false;
+                ScanResult masked = WaitForScan(f);
+                Assert.True(shown.Sensitive && !masked.Sensitive);
+                foreach (string secret in new[] { "S64DNL0T512345A", "04:42:1A:5C:3E:7B", shown.Network.LocalIp })
+                {
+                    Assert.Contains(secret, shown.ReportText);
+                    Assert.DoesNotContain(secret, masked.ReportText);
+                    Assert.DoesNotContain(secret, masked.ReportJson);
+                }
+                Assert.Contains(Scanner.Mask(shown.Network.LocalIp, false), masked.ReportText);
+            }
+        }
+
+        static ScanResult WaitForScan(MainForm f)
+        {
+            System.DateTime end = System.DateTime.Now.AddSeconds(60);
+            do Application.DoEvents(); while (Field<bool>(f, "_scanning") && System.DateTime.Now < end);
+            return Field<ScanResult>(f, "_result");
+        }
+
         static string[] CardTitles(Control page)
         {
             return page.Controls.OfType<CardView>().OrderBy(c => c.Top)

@@ -774,17 +774,17 @@ namespace Norvotra.PcCheck
             av.Add("Defender 实时保护", r.DefenderOn ? "已开启" : (r.ThirdPartyAv ? "已由第三方杀毒接管" : "未开启"),
                 r.DefenderOn || r.ThirdPartyAv ? ItemStatus.Good : ItemStatus.Bad);
             if (r.DefenderOn) av.Add("病毒库", r.DefenderUpdated ? "最新" : "超过 7 天未更新", r.DefenderUpdated ? ItemStatus.Good : ItemStatus.Warning);
-            int on2 = 0, known = 0;
+            int enabled = 0, known = 0;
             foreach (string prof in new[] { "DomainProfile", "StandardProfile", "PublicProfile" })
             {
                 long v = RegNum(@"SYSTEM\CurrentControlSet\Services\SharedAccess\Parameters\FirewallPolicy\" + prof, "EnableFirewall");
                 if (v < 0) continue;
                 known++;
-                if (v == 1) on2++;
+                if (v == 1) enabled++;
             }
-            r.FirewallOn = known > 0 && on2 == known;
-            r.FirewallPartial = on2 > 0 && on2 < known;
-            av.Add("防火墙", known == 0 ? "未能读取" : (r.FirewallOn ? "全部开启" : (r.FirewallPartial ? "部分网络已关闭（" + on2 + " / " + known + " 开启）" : "已关闭")),
+            r.FirewallOn = known > 0 && enabled == known;
+            r.FirewallPartial = enabled > 0 && enabled < known;
+            av.Add("防火墙", known == 0 ? "未能读取" : (r.FirewallOn ? "全部开启" : (r.FirewallPartial ? "部分网络已关闭（" + enabled + " / " + known + " 开启）" : "已关闭")),
                 known == 0 ? ItemStatus.Info : (r.FirewallOn ? ItemStatus.Good : (r.FirewallPartial ? ItemStatus.Warning : ItemStatus.Bad)));
 
             Section sys = new Section("系统防护");

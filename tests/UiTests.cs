@@ -13,6 +13,19 @@ namespace Norvotra.PcCheck.Tests
     public class UiTests
     {
         [Fact]
+        public void StartPageFallsBackToOverviewAndSidebarNavigates()
+        {
+            using (MainForm f = new MainForm("nope", false, false))
+            {
+                Assert.Equal("overview", Field<string>(f, "_current"));
+                NavButton nav = Field<Dictionary<string, NavButton>>(f, "_navs")["security"];
+                typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(nav, new object[] { System.EventArgs.Empty });
+                Assert.Equal("security", Field<string>(f, "_current"));
+                Assert.True(nav.Selected);
+            }
+        }
+
+        [Fact]
         public void HardwarePageShowsCardsInOrder()
         {
             ScanResult r = Sample.Scan();

@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementBaseObject : IDisposable
+    public class ManagementBaseObject
     {
         internal Dictionary<string, object> Properties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
@@ -22,25 +22,15 @@ namespace System.Management
                 return Properties.TryGetValue(propertyName, out v) ? v : null;
             }
         }
-
-        public void Dispose() { }
     }
 
-    public class ManagementObject : ManagementBaseObject
-    {
-    }
-
-    public class ManagementObjectCollection : IEnumerable, IDisposable
+    public class ManagementObjectCollection : IEnumerable
     {
         private List<ManagementBaseObject> _items;
 
         internal ManagementObjectCollection(List<ManagementBaseObject> items) { _items = items; }
 
-        public int Count { get { return _items.Count; } }
-
         public IEnumerator GetEnumerator() { return _items.GetEnumerator(); }
-
-        public void Dispose() { }
     }
 
     public class ManagementObjectSearcher : IDisposable
@@ -50,8 +40,6 @@ namespace System.Management
             RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         private string _query;
-
-        public ManagementObjectSearcher(string queryString) { _query = queryString; }
 
         // 命名空间在替身里不区分：类名在样本文件中唯一
         public ManagementObjectSearcher(string scope, string queryString) { _query = queryString; }
@@ -87,7 +75,7 @@ namespace System.Management
                 if (line.Length == 0 || line.StartsWith("#")) continue;
                 if (line.StartsWith("[") && line.EndsWith("]"))
                 {
-                    cur = new ManagementObject();
+                    cur = new ManagementBaseObject();
                     cur.Properties["__CLASS"] = line.Substring(1, line.Length - 2).Trim();
                     all.Add(cur);
                     continue;

@@ -863,8 +863,8 @@ namespace Norvotra.PcCheck
             pref.Add("应用主题", light == null ? "默认（浅色）" : (Convert.ToString(light) == "0" ? "深色" : "浅色"), ItemStatus.Info);
             bool extShown = Convert.ToString(Reg(Registry.CurrentUser, @"Software\Microsoft\Windows\CurrentVersion\Explorer\Advanced", "HideFileExt")) == "0";
             pref.Add("文件扩展名", extShown ? "显示" : "隐藏", extShown ? ItemStatus.Good : ItemStatus.Warning, "隐藏扩展名时，病毒容易把 .exe 伪装成文档");
-            object dpi = Reg(Registry.CurrentUser, @"Control Panel\Desktop", "LogPixels");
-            pref.Add("显示缩放", dpi == null ? "100%（默认）" : Convert.ToInt32(dpi) * 100 / 96 + "%", ItemStatus.Info);
+            long dpi = RegNum(Registry.CurrentUser, @"Control Panel\Desktop", "LogPixels");
+            pref.Add("显示缩放", dpi <= 0 ? "100%（默认）" : dpi * 100 / 96 + "%", ItemStatus.Info);
             pref.Add("电源计划", r.PowerPlan, ItemStatus.Info);
 
             page.Sections.Add(apps);
@@ -1113,7 +1113,12 @@ namespace Norvotra.PcCheck
 
         static long RegNum(string path, string name)
         {
-            try { return Convert.ToInt64(Reg(path, name) ?? -1L, CultureInfo.InvariantCulture); }
+            return RegNum(Registry.LocalMachine, path, name);
+        }
+
+        static long RegNum(RegistryKey root, string path, string name)
+        {
+            try { return Convert.ToInt64(Reg(root, path, name) ?? -1L, CultureInfo.InvariantCulture); }
             catch { return -1; }
         }
 

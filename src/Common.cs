@@ -89,6 +89,7 @@ namespace Norvotra.PcCheck
         public bool TpmPresent;
         public bool PendingReboot;
         public bool Activated;
+        public bool ActivationKnown;
         public bool Net48;
         public bool VcRuntime;
         public bool Dx12;
@@ -531,6 +532,7 @@ namespace Norvotra.PcCheck
             os.Add("安装日期", r.InstallDate, ItemStatus.Info);
             List<ManagementBaseObject> lic = Wmi("SELECT * FROM SoftwareLicensingProduct WHERE ApplicationID = '55c92734-d682-4d71-983e-d6ec3f16059f'");
             r.Activated = lic.Any(l => Num(l, "LicenseStatus") == 1);
+            r.ActivationKnown = lic.Count > 0;
             os.Add("激活状态", lic.Count == 0 ? "未能读取" : (r.Activated ? "已激活" : "未激活"), r.Activated ? ItemStatus.Good : ItemStatus.Warning);
             os.Add("计算机名", r.MachineName, ItemStatus.Info);
             os.Add("整机型号", r.MachineModel, ItemStatus.Info);
@@ -593,7 +595,7 @@ namespace Norvotra.PcCheck
             page.Sections.Add(rt);
             page.Sections.Add(fw);
             page.Sections.Add(st);
-            page.Subtitle = Join(" · ", r.OsName, r.OsBuild, r.Activated ? "已激活" : "未激活");
+            page.Subtitle = Join(" · ", r.OsName, r.OsBuild, !r.ActivationKnown ? "" : r.Activated ? "已激活" : "未激活");
         }
 
         // ---------- 网络 ----------
@@ -931,8 +933,8 @@ namespace Norvotra.PcCheck
                 f.Add(new Finding(ItemStatus.Warning, "电池损耗较大", "电池健康度只有 " + r.BatteryHealth + "%", "续航明显变短时可更换电池"));
 
             int sys = SystemPoints(r);
-            r.Scores.Add(new ScoreItem("system", "系统", sys, 10, r.OsName + (r.Activated ? "" : "，未激活")));
-            if (!r.Activated)
+            r.Scores.Add(new ScoreItem("system", "系统", sys, 10, r.OsName + (r.Activated || !r.ActivationKnown ? "" : "，未激活")));
+            if (r.ActivationKnown && !r.Activated)
                 f.Add(new Finding(ItemStatus.Warning, "系统未激活", r.OsName + " 没有激活", "使用正版密钥激活，避免功能受限"));
             if (r.LastUpdateDays > 90)
                 f.Add(new Finding(ItemStatus.Warning, "系统很久没有更新", "最近一次更新在 " + r.LastUpdateDays + " 天前", "打开 Windows 更新安装最新补丁"));
@@ -943,7 +945,7 @@ namespace Norvotra.PcCheck
 
             NetworkSummary n = r.Network;
             int netp = NetworkPoints(n);
-            r.Scores.Add(new ScoreItem("network", "网络", netp, 10, !n.Online ? "未联网" : (n.HttpStatus > 0 ? "论坛 HTTP " + n.HttpStatus + (n.LatencyForum >= 0 ? "，延迟 " + n.LatencyForum + " ms" : "") : "论坛未连通")));
+            r.Scores.Add(new ScoreItem("network", "网络", netp, 10, !n.Online ? "未联网" : (n.HttpStatus > 0 ? "论坛 HTTP " + n.HttpStatus + (n.LatencyForum >= 0 ? "，延迟 " + n.LatencyForum + " ms" : "") : (n.HttpError.Length > 0 ? "论坛未连通" : "快速体检未测论坛"))));
             if (n.HttpStatus == 0 && n.HttpError.Length > 0)
                 f.Add(new Finding(ItemStatus.Bad, "论坛无法访问", n.HttpError, "检查网络连接、代理设置，或稍后再试"));
             else if (n.HttpStatus >= 400)
@@ -1012,7 +1014,7 @@ namespace Norvotra.PcCheck
         internal static int SystemPoints(ScanResult r)
         {
             int p = 10;
-            if (!r.Activated) p -= 2;
+            if (r.ActivationKnown && !r.Activated) p -= 2;
             if (r.LastUpdateDays > 90) p -= 3;
             else if (r.LastUpdateDays > 30 || r.LastUpdateDays < 0) p -= 1;
             if (r.PendingReboot) p -= 1;
@@ -1025,6 +1027,8 @@ namespace Norvotra.PcCheck
         internal static int NetworkPoints(NetworkSummary n)
         {
             if (!n.Online) return 0;
+            // 快速体检没有探测论坛（无状态码也无错误），不按失败扣分
+            if (n.HttpStatus == 0 && n.HttpError.Length == 0) return 10;
             return 2 + (n.HttpStatus >= 200 && n.HttpStatus < 400 ? 4 : 0)
                 + (n.LatencyForum < 0 ? 0 : n.LatencyForum <= 50 ? 2 : n.LatencyForum <= 150 ? 1 : 0)
                 + (n.Loss == 0 ? 1 : 0) + (n.DnsMs >= 0 && n.DnsMs <= 100 ? 1 : 0);

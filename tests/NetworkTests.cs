@@ -43,6 +43,8 @@ namespace Norvotra.PcCheck.Tests
             Assert.Equal("QingSong-5G", r.Network.Ssid);
             Assert.Equal(86, r.Network.WifiSignal);
             Assert.Equal(new[] { "处理器", "内存", "硬盘", "显卡", "系统", "网络", "安全" }, r.Scores.Select(s => s.Name));
+            // 快速体检跳过的探测不算失败
+            Assert.Equal(10, Score(r));
         }
 
         [Fact]
@@ -51,7 +53,7 @@ namespace Norvotra.PcCheck.Tests
             Assert.Equal(0, Scanner.NetworkPoints(new NetworkSummary { HttpStatus = 200, LatencyForum = 5, Loss = 0, DnsMs = 3 }));
             Assert.Equal(10, Scanner.NetworkPoints(new NetworkSummary { Online = true, HttpStatus = 200, LatencyForum = 5, Loss = 0, DnsMs = 3 }));
             Assert.Equal(4, Scanner.NetworkPoints(new NetworkSummary { Online = true, HttpStatus = 503, LatencyForum = 120, Loss = 25, DnsMs = 30 }));
-            Assert.Equal(2, Scanner.NetworkPoints(new NetworkSummary { Online = true }));
+            Assert.Equal(2, Scanner.NetworkPoints(new NetworkSummary { Online = true, HttpError = "无法连接到远程服务器" }));
         }
 
         static int Score(ScanResult r)

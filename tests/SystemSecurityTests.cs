@@ -89,7 +89,7 @@ namespace Norvotra.PcCheck.Tests
         [Fact]
         public void SystemAndSecurityPointRules()
         {
-            ScanResult r = new ScanResult { Activated = true, LastUpdateDays = 10, Net48 = true, VcRuntime = true, Dx12 = true };
+            ScanResult r = new ScanResult { Activated = true, ActivationKnown = true, LastUpdateDays = 10, Net48 = true, VcRuntime = true, Dx12 = true };
             Assert.Equal(10, Scanner.SystemPoints(r));
             r.LastUpdateDays = 120; r.Activated = false; r.PendingReboot = true;
             Assert.Equal(4, Scanner.SystemPoints(r));

@@ -352,7 +352,7 @@ namespace Norvotra.PcCheck
             _scoreLine.Text = "尚未体检";
             _hint.Text = "";
             _conclusion.Text = "";
-            _findHost.Controls.Clear();
+            while (_findHost.Controls.Count > 0) _findHost.Controls[0].Dispose();
             _findHost.Visible = false;
             _empty.Visible = true;
             _more.Visible = false;

@@ -106,6 +106,7 @@ namespace Norvotra.PcCheck
         private string _startPage;
         private bool _autoScan;
         private bool _scrollBottom;
+        private System.Drawing.Image _dog;
 
         public MainForm(string startPage, bool autoScan, bool scrollBottom)
         {
@@ -385,7 +386,8 @@ namespace Norvotra.PcCheck
             {
                 e.Graphics.FillPath(b, path);
             }
-            var dog = LoadDog();
+            // 图标只读一次，之后每次重绘都用它
+            var dog = _dog ?? (_dog = LoadDog());
             if (dog != null)
                 e.Graphics.DrawImage(dog, new Rectangle(30, 26, 44, 44));
             else

@@ -204,7 +204,7 @@ namespace Norvotra.PcCheck
 
             _anim = new Timer();
             _anim.Interval = 18;
-            _anim.Tick += new EventHandler(AnimTick);
+            _anim.Tick += AnimTick;
 
             Resize += delegate { Relayout(); };
             Relayout();

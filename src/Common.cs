@@ -974,7 +974,7 @@ namespace Norvotra.PcCheck
 
             r.TotalScore = r.Scores.Sum(x => x.Score);
             r.Grade = GradeOf(r.TotalScore);
-            r.Findings = f.OrderByDescending(x => (int)x.Severity).ToList();
+            r.Findings = f.OrderByDescending(x => x.Severity).ToList();
             int problems = r.Findings.Count(x => x.Severity == ItemStatus.Warning || x.Severity == ItemStatus.Bad);
             if (r.Findings.Count == 0)
                 r.Findings.Add(new Finding(ItemStatus.Good, "没有发现明显问题", "各项检测都在正常范围内", ""));
